@@ -51,7 +51,7 @@ namespace CoreAudioApi
                     error = "The system could not find the path specified.";
                     break;
                 case 0x80070005: // #define HRESULT_FROM_WIN32(ERROR_ACCESS_DENIED)
-                    error = "TAccess to a resource was denied.";
+                    error = "Access to a resource was denied.";
                     break;
                 case 0x80070006: // #define HRESULT_FROM_WIN32(ERROR_INVALID_HANDLE)
                     error = "An invalid object handle was used.";
@@ -60,7 +60,7 @@ namespace CoreAudioApi
                     error = "No memory was available for allocation.";
                     break;
                 case 0x80070057: // #define HRESULT_FROM_WIN32(ERROR_INVALID_PARAMETER) 
-                    error = " An invalid argument was encountered.";
+                    error = "An invalid argument was encountered.";
                     break;
                 case 0x8007001F: // #define HRESULT_FROM_WIN32(ERROR_GEN_FAILURE)
                     error = "A device attached to the system is not functioning.";
@@ -256,7 +256,7 @@ namespace CoreAudioApi
                     error = "The caller tried to access an AudioCaptureClient interface on a rendering endpoint, or an AudioRenderClient interface on a capture endpoint.The LoopBack flag is set but the endpoint device is a capture device, not a rendering device.";
                     break;
                 case 0x88890004: // AUDCLNT_ERR(0x004)
-                    error = "The audio endpoint device has been unplugged, or the audio hardware or associated hardware resources have been reconfigured, disabled, removed, or otherwise madeunavailable for use.";
+                    error = "The audio endpoint device has been unplugged, or the audio hardware or associated hardware resources have been reconfigured, disabled, removed, or otherwise made unavailable for use.";
                     break;
                 case 0x88890005: // AUDCLNT_ERR(0x005)
                     error = "The audio stream was not stopped at the time the call was made.";
@@ -274,7 +274,7 @@ namespace CoreAudioApi
                     error = "The NumFramesRead parameter is set to a value other than the data packet size or 0.";
                     break;
                 case 0x8889000A: // AUDCLNT_ERR(0x00a)
-                    error = "The endpoint device is already in use. Either the device is being used in exclusive mode, or the device is being used in shared mode and the caller asked to use thedevice in exclusive mode.";
+                    error = "The endpoint device is already in use. Either the device is being used in exclusive mode, or the device is being used in shared mode and the caller asked to use the device in exclusive mode.";
                     break;
                 case 0x8889000B: // AUDCLNT_ERR(0x00b)
                     error = "The client is currently writing to or reading from the buffer.";
@@ -289,7 +289,7 @@ namespace CoreAudioApi
                     error = "The caller is requesting exclusive-mode use of the endpoint device, but the user has disabled exclusive-mode use of the device.";
                     break;
                 case 0x8889000F: // AUDCLNT_ERR(0x00f)
-                    error = "The method failed to create the audio endpoint for the render or the capture device. This can occur if the audio endpoint device has been unplugged, or the audiohardware or associated hardware resources have been reconfigured, disabled, removed, or otherwise made unavailable for use.";
+                    error = "The method failed to create the audio endpoint for the render or the capture device. This can occur if the audio endpoint device has been unplugged, or the audio hardware or associated hardware resources have been reconfigured, disabled, removed, or otherwise made unavailable for use.";
                     break;
                 case 0x88890010: // AUDCLNT_ERR(0x010)
                     error = "The Windows audio service is not running.";
@@ -310,10 +310,10 @@ namespace CoreAudioApi
                     error = "";
                     break;
                 case 0x88890016: // AUDCLNT_ERR(0x016)
-                    error = "Indicates that the buffer duration value requested by an exclusive-mode client is out of range. The requested duration value for pull mode must not be greater than500 milliseconds; for push mode the duration value must not be greater than 2 seconds. The stream is exclusive mode and uses event-driven buffering, but the client attemptedto get a packet that was not the size of the buffer.";
+                    error = "Indicates that the buffer duration value requested by an exclusive-mode client is out of range. The requested duration value for pull mode must not be greater than 500 milliseconds; for push mode the duration value must not be greater than 2 seconds. The stream is exclusive mode and uses event-driven buffering, but the client attempted to get a packet that was not the size of the buffer.";
                     break;
                 case 0x88890017: // AUDCLNT_ERR(0x017)
-                    error = "Indicates that the process-pass duration exceeded the maximum CPU usage. The audio engine keeps track of CPU usage by maintaining the number of times the process-passduration exceeds the maximum CPU usage. The maximum CPU usage is calculated as a percent of the engine’s periodicity. The percentage value is the system’s CPU throttle value(within the range of 10% and 90%). If this value is not found, then the default value of 40% is used to calculate the maximum CPU usage.";
+                    error = "Indicates that the process-pass duration exceeded the maximum CPU usage. The audio engine keeps track of CPU usage by maintaining the number of times the process-pass duration exceeds the maximum CPU usage. The maximum CPU usage is calculated as a percent of the engine’s periodicity. The percentage value is the system’s CPU throttle value (within the range of 10% and 90%). If this value is not found, then the default value of 40% is used to calculate the maximum CPU usage.";
                     break;
                 case 0x88890018: // #define AUDCLNT_E_BUFFER_ERROR AUDCLNT_ERR(0x018) 
                     error = "Audioclient buffer error.";
