@@ -328,7 +328,7 @@ namespace CoreAudioApi
 
             // Abfrage des Dateisystems, da die Granze für FAT32 bei 4 GB - 4 Bytes, für NTFS/ET. bei 16 EB - 4 Bytes jeweils für 
             // 1 Soundframe liegt (bezieht sich auf den oben geschriebenen WAVE Header), falls die abgefragten Laufwerke vorhanden sind
-            string fileSystem = (new DriveInfo(fileName.Substring(0, 3))).DriveFormat;
+            string fileSystem = (new DriveInfo(Path.GetPathRoot(Path.GetFullPath(fileName)))).DriveFormat;
             // For the listed file systems, the limit is the 32-bit RIFF size field. With pad 4
             // (data start 80) and blockAlign 8 this allows (4294967295 - 80) / 8 = 536,870,901
             // frames, about 3.1 hours at 48000 Hz. Other file systems get the smaller int.MaxValue
