@@ -186,7 +186,7 @@ namespace CoreAudioApi
         {
             if (FileName == null || FileName == "")
                 throw new CoreAudioException("WaveFileWriter  -  FileName darf nicht null oder leer sein!");
-            if (Directory.Exists(Path.GetDirectoryName(FileName)) == false)
+            if (Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(FileName))) == false)
                 throw new CoreAudioException("WaveFileWriter  -  Der angeforderte Pfad existiert nicht!");
             fileName = FileName;
 
@@ -328,11 +328,18 @@ namespace CoreAudioApi
 
             // Abfrage des Dateisystems, da die Granze für FAT32 bei 4 GB - 4 Bytes, für NTFS/ET. bei 16 EB - 4 Bytes jeweils für 
             // 1 Soundframe liegt (bezieht sich auf den oben geschriebenen WAVE Header), falls die abgefragten Laufwerke vorhanden sind
-            string fileSystem = (new DriveInfo(Path.GetPathRoot(Path.GetFullPath(fileName)))).DriveFormat;
+            string fileSystem = "";
+            try
+            {
+                fileSystem = (new DriveInfo(Path.GetPathRoot(Path.GetFullPath(fileName)))).DriveFormat;
+            }
+            catch (Exception)   // e.g. network paths that DriveInfo cannot query
+            {
+            }
             // For the listed file systems, the limit is the 32-bit RIFF size field. With pad 4
             // (data start 80) and blockAlign 8 this allows (4294967295 - 80) / 8 = 536,870,901
-            // frames, about 3.1 hours at 48000 Hz. Other file systems get the smaller int.MaxValue
-            // bound.
+            // frames, about 3.1 hours at 48000 Hz. Other file systems, and drives that cannot be
+            // queried, get the smaller int.MaxValue bound.
             if (fileSystem == "NTFS" || fileSystem == "FAT32" || fileSystem == "exFAT" || fileSystem == "UDF")
                 maxAudioFrames = (uint.MaxValue - positionWaveStart) / blockAlign;
             else

@@ -130,6 +130,15 @@ namespace CoreAudioApi.Tests
         }
 
         [Fact]
+        public void FileNameWithoutDirectory_IsWrittenToTheCurrentDirectory()
+        {
+            string name = Path.GetFileName(datei);
+            new WaveFileWriter(name, Format(1, 8, false)).Close();
+            Assert.Equal(82, new FileInfo(name).Length);
+            File.Delete(name);
+        }
+
+        [Fact]
         public void BadArguments_Throw()
         {
             string fehlt = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "x.wav");
