@@ -280,10 +280,10 @@ namespace CoreAudioApi
                     error = "The client is currently writing to or reading from the buffer.";
                     break;
                 case  0x8889000C: // AUDCLNT_ERR(0x00c)
-                    error = "";
+                    error = "Audioclient thread not registered.";
                     break;
                 case 0x8889000D: // AUDCLNT_ERR(0x00d)
-                    error = "";
+                    error = "Undefined Error";
                     break;
                 case 0x8889000E: // AUDCLNT_ERR(0x00e)
                     error = "The caller is requesting exclusive-mode use of the endpoint device, but the user has disabled exclusive-mode use of the device.";
@@ -298,7 +298,7 @@ namespace CoreAudioApi
                     error = "The audio stream was not initialized for event-driven buffering.";
                     break;
                 case 0x88890012: // AUDCLNT_ERR(0x012)
-                    error = "";
+                    error = "Audioclient exclusive mode only.";
                     break;
                 case 0x88890013: // AUDCLNT_ERR(0x013)
                     error = "The EventCallback flag is set but parameters bufferDuration and periodicity are not equal.";
@@ -307,7 +307,7 @@ namespace CoreAudioApi
                     error = "The audio stream is configured to use event-driven buffering, but the caller has not called AudioClient.SetEvent to set the event handle on the stream.";
                     break;
                 case 0x88890015: // AUDCLNT_ERR(0x015)
-                    error = "";
+                    error = "Audioclient incorrect buffer size.";
                     break;
                 case 0x88890016: // AUDCLNT_ERR(0x016)
                     error = "Indicates that the buffer duration value requested by an exclusive-mode client is out of range. The requested duration value for pull mode must not be greater than 500 milliseconds; for push mode the duration value must not be greater than 2 seconds. The stream is exclusive mode and uses event-driven buffering, but the client attempted to get a packet that was not the size of the buffer.";
