@@ -81,7 +81,7 @@ namespace CoreAudioApi
 								grenzFrequenz = 0.85; //vgl. Bode, ist aber irgendwie vom Tiefpasskern abhängig
 						}
 
-			samplerateVerhältnis = (double)samplesPerSecondIn/(double)samplesPerSecondOut;
+			samplerateVerhältnis = (double)samplesPerSecondIn/samplesPerSecondOut;
 
 			// When downsampling, the kernel is widened by the rate ratio so that the cutoff drops
 			// below the output Nyquist frequency. Example: 96000 -> 48000 with 20 crossings uses
@@ -128,7 +128,7 @@ namespace CoreAudioApi
 
 			// Factor that maps a full-grid step index onto the stored kernel. It equals 1 when
 			// nothing is thinned out.
-			kernGespeichetZuGesamt = (double)längeTiefpassKernGespeichert/(double)längeTiefpassKern;
+			kernGespeichetZuGesamt = (double)längeTiefpassKernGespeichert/längeTiefpassKern;
 
 			//Latenz: Wir nehmen die Samples länge x [s], die in 100 ns nach Bruchrechnung eingereiht werden können.
 			//Wir teilen auf länge x [s] geteilt in 1 Sekunde (=1.000.000.000) und multiplizieren mit 10.000.000 (also Teilung+Multiplikation=100)
@@ -139,7 +139,7 @@ namespace CoreAudioApi
 					// Latency for real conversion: about two blocks in output samples minus the
 					// kernel crossings. Example: 4800 frames, 44100 -> 48000 with 20 crossings
 					// gives 2*(5224-20)+1 = 10409.
-					latenzSamples = (2*((int)((double)anzahlAudioFrames/samplerateVerhältnis)-anzahlNulldurchgänge)+1);
+					latenzSamples = (2*((int)(anzahlAudioFrames/samplerateVerhältnis)-anzahlNulldurchgänge)+1);
 				}
 			else
 				{
@@ -147,7 +147,7 @@ namespace CoreAudioApi
 				}
 
 			// Converts latency samples to 100 ns units. Example: 10409 / 48000 * 1e7 = 2168541.
-			latenzTime = (int)((double)latenzSamples/(double)samplesPerSecondOut*10000000);
+			latenzTime = (int)((double)latenzSamples/samplesPerSecondOut*TimeSpan.TicksPerSecond);
 
 			TiefpassKern = new double[längeTiefpassKernGespeichert];
 			if(interpolieren)
@@ -155,13 +155,12 @@ namespace CoreAudioApi
 					TiefpassDifferenzen = new double[längeTiefpassKernGespeichert];
 				}
 			
-			double pi = Math.PI;
 			double alpha = Alpha(dämpfungFenster);
 			double besselNull = BesselNull(alpha);
 			double arg = 0.0;
 			// Sinc argument per stored tap. Across the whole stored length it covers
 			// anzahlNulldurchgänge half-periods, scaled by grenzFrequenz.
-			double tiefpassX = (pi / (double)längeTiefpassKernGespeichert) * anzahlNulldurchgänge * grenzFrequenz;
+			double tiefpassX = (Math.PI / längeTiefpassKernGespeichert) * anzahlNulldurchgänge * grenzFrequenz;
 			double summe = 1.0;
 			double normierungsFaktor = 0.0;
 
@@ -316,7 +315,7 @@ namespace CoreAudioApi
 								// equals anzahlFilterWerteProEingangsSample steps. Adding 0.5
 								// rounds to the nearest input index, so pos below can be negative
 								// and the kernel is read mirrored.
-								indexPufferRechnen = (int)(((double)positionPufferRechnen / (double)anzahlFilterWerteProEingangsSample) + 0.5);
+								indexPufferRechnen = (int)(((double)positionPufferRechnen / anzahlFilterWerteProEingangsSample) + 0.5);
 
 								// Once the centre index passes one block plus the kernel reach,
 								// the newest block is moved to the front. Position is shifted back
@@ -331,7 +330,7 @@ namespace CoreAudioApi
 										// reused.
 										setAudioDataDelegate.DynamicInvoke(null);
 										positionPufferRechnen = positionPufferRechnen - anzahlAudioFrames * anzahlFilterWerteProEingangsSample;
-										indexPufferRechnen = (int)(((double)positionPufferRechnen / (double)anzahlFilterWerteProEingangsSample) + 0.5);
+										indexPufferRechnen = (int)(((double)positionPufferRechnen / anzahlFilterWerteProEingangsSample) + 0.5);
 									}
 
 
@@ -339,7 +338,7 @@ namespace CoreAudioApi
 
 								for(int j=0; j<channels; j++)
 									{
-										doubleWert = (double)pos * kernGespeichetZuGesamt;
+										doubleWert = pos * kernGespeichetZuGesamt;
 										charWert = (int)doubleWert;
 										wert = 0.0;
 
@@ -361,11 +360,11 @@ namespace CoreAudioApi
 										// k*steps+pos, so one half-kernel serves both sides.
 										for(int k=1; k<längeTiefpasskernGenutzt; k++)
 											{
-												doubleWert = ((double)k * (double)anzahlFilterWerteProEingangsSample - pos) * kernGespeichetZuGesamt;
+												doubleWert = ((double)k * anzahlFilterWerteProEingangsSample - pos) * kernGespeichetZuGesamt;
 												charWert = (int)doubleWert;
 												wert += PufferRechnen[indexPufferRechnen+k,j] * (TiefpassKern[charWert]+TiefpassDifferenzen[charWert]*(doubleWert-charWert));
 
-												doubleWert = ((double)k * (double)anzahlFilterWerteProEingangsSample + pos) * kernGespeichetZuGesamt;
+												doubleWert = ((double)k * anzahlFilterWerteProEingangsSample + pos) * kernGespeichetZuGesamt;
 												charWert = (int)doubleWert;
 												wert += PufferRechnen[indexPufferRechnen-k,j] * (TiefpassKern[charWert]+TiefpassDifferenzen[charWert]*(doubleWert-charWert));												
 											}
@@ -382,14 +381,14 @@ namespace CoreAudioApi
 							{
 								double wert = 0.0;
 
-								indexPufferRechnen = (int)(((double)positionPufferRechnen / (double)anzahlFilterWerteProEingangsSample) + 0.5);	//es muß auf- oder abgerundet werden, hier nur 0.5 addiert, ist das kleinste verrechenbare
+								indexPufferRechnen = (int)(((double)positionPufferRechnen / anzahlFilterWerteProEingangsSample) + 0.5);	//es muß auf- oder abgerundet werden, hier nur 0.5 addiert, ist das kleinste verrechenbare
 
 								if(indexPufferRechnen >= (anzahlAudioFrames + längeTiefpasskernGenutzt))
 									{
 										darfLaden = true;
 										setAudioDataDelegate.DynamicInvoke(null);
 										positionPufferRechnen = positionPufferRechnen - anzahlAudioFrames * anzahlFilterWerteProEingangsSample;
-										indexPufferRechnen = (int)(((double)positionPufferRechnen / (double)anzahlFilterWerteProEingangsSample) + 0.5);
+										indexPufferRechnen = (int)(((double)positionPufferRechnen / anzahlFilterWerteProEingangsSample) + 0.5);
 									}
 
 								int pos = (int)(positionPufferRechnen - (indexPufferRechnen * anzahlFilterWerteProEingangsSample));

@@ -158,7 +158,7 @@ namespace CoreAudioApi
         /// </summary>
         public DateTime WriteTime
         {
-            get { return new DateTime((long)(writePosition * (10000000.0 / samplesPerSecond))); }
+            get { return new DateTime((long)(writePosition * ((double)TimeSpan.TicksPerSecond / samplesPerSecond))); }
         }
 
         /// <summary>
