@@ -308,8 +308,8 @@ namespace CoreAudioApi
 						for(int i=0; i<anzahlAudioFrames; i++)
 							{
 								double wert = 0.0;
-								int charWert = 0;
-								double doubleWert = 0.0;
+								int kernIndex = 0;
+								double kernPosition = 0.0;
 						
 								// Position is measured in filter steps, where one input sample
 								// equals anzahlFilterWerteProEingangsSample steps. Adding 0.5
@@ -338,8 +338,8 @@ namespace CoreAudioApi
 
 								for(int j=0; j<channels; j++)
 									{
-										doubleWert = pos * kernGespeichetZuGesamt;
-										charWert = (int)doubleWert;
+										kernPosition = pos * kernGespeichetZuGesamt;
+										kernIndex = (int)kernPosition;
 										wert = 0.0;
 
 										if(pos >= 0)
@@ -348,11 +348,11 @@ namespace CoreAudioApi
 												// polyphase grid, so a value between two stored taps
 												// is linearly interpolated from the tap and its
 												// difference to the next one.
-												wert += PufferRechnen[indexPufferRechnen,j] * (TiefpassKern[charWert]+TiefpassDifferenzen[charWert]*(doubleWert-charWert));
+												wert += PufferRechnen[indexPufferRechnen,j] * (TiefpassKern[kernIndex]+TiefpassDifferenzen[kernIndex]*(kernPosition-kernIndex));
 											}
 										else
 											{
-												wert += PufferRechnen[indexPufferRechnen,j] * (TiefpassKern[-charWert]-TiefpassDifferenzen[-charWert]*(doubleWert-charWert));															 
+												wert += PufferRechnen[indexPufferRechnen,j] * (TiefpassKern[-kernIndex]-TiefpassDifferenzen[-kernIndex]*(kernPosition-kernIndex));															 
 											}
 
 										// The kernel is symmetric. Tap k to the right lies at
@@ -360,13 +360,13 @@ namespace CoreAudioApi
 										// k*steps+pos, so one half-kernel serves both sides.
 										for(int k=1; k<längeTiefpasskernGenutzt; k++)
 											{
-												doubleWert = ((double)k * anzahlFilterWerteProEingangsSample - pos) * kernGespeichetZuGesamt;
-												charWert = (int)doubleWert;
-												wert += PufferRechnen[indexPufferRechnen+k,j] * (TiefpassKern[charWert]+TiefpassDifferenzen[charWert]*(doubleWert-charWert));
+												kernPosition = ((double)k * anzahlFilterWerteProEingangsSample - pos) * kernGespeichetZuGesamt;
+												kernIndex = (int)kernPosition;
+												wert += PufferRechnen[indexPufferRechnen+k,j] * (TiefpassKern[kernIndex]+TiefpassDifferenzen[kernIndex]*(kernPosition-kernIndex));
 
-												doubleWert = ((double)k * anzahlFilterWerteProEingangsSample + pos) * kernGespeichetZuGesamt;
-												charWert = (int)doubleWert;
-												wert += PufferRechnen[indexPufferRechnen-k,j] * (TiefpassKern[charWert]+TiefpassDifferenzen[charWert]*(doubleWert-charWert));												
+												kernPosition = ((double)k * anzahlFilterWerteProEingangsSample + pos) * kernGespeichetZuGesamt;
+												kernIndex = (int)kernPosition;
+												wert += PufferRechnen[indexPufferRechnen-k,j] * (TiefpassKern[kernIndex]+TiefpassDifferenzen[kernIndex]*(kernPosition-kernIndex));												
 											}
 
 										PufferAusgang[i,j] = wert;

@@ -371,7 +371,7 @@ namespace CoreAudioApi
                 throw new CoreAudioException("WaveFileWriter  -  Die Datei wurde geschlossen, da sie sonst die maximale Größe überschreiten würde!");
             }
 
-            double zeigerInDouble = 0;
+            double sampleWert = 0;
 
             try
             {
@@ -386,13 +386,13 @@ namespace CoreAudioApi
                                     // 8-bit samples are unsigned with 128 as silence. -1.0 gives
                                     // 0, 0.0 gives 128, 0.5 gives 192, and 1.0 gives 256, which is
                                     // clamped to 255.
-                                    zeigerInDouble = Math.Floor((AudioData[n, i] + 1) * 128 + 0.5);
-                                    if (zeigerInDouble > byteMaxValue)
-                                        zeigerInDouble = byteMaxValue;
-                                    if (zeigerInDouble < byteMinValue)
-                                        zeigerInDouble = byteMinValue;
+                                    sampleWert = Math.Floor((AudioData[n, i] + 1) * 128 + 0.5);
+                                    if (sampleWert > byteMaxValue)
+                                        sampleWert = byteMaxValue;
+                                    if (sampleWert < byteMinValue)
+                                        sampleWert = byteMinValue;
 
-                                    binaryWriter.Write((byte)zeigerInDouble);
+                                    binaryWriter.Write((byte)sampleWert);
                                 }
                             break;
                         case 16:
@@ -402,38 +402,38 @@ namespace CoreAudioApi
                                     // Floor(x + 0.5) rounds halves upward, so 0.5 gives 16384.
                                     // -1.0 gives -32767, so -32768 is reached only by inputs below
                                     // -1.0.
-                                    zeigerInDouble = Math.Floor(AudioData[n, i] * int16MaxValue + 0.5);
-                                    if (zeigerInDouble > int16MaxValue)
-                                        zeigerInDouble = int16MaxValue;
-                                    if (zeigerInDouble < int16MinValue)
-                                        zeigerInDouble = int16MinValue;
+                                    sampleWert = Math.Floor(AudioData[n, i] * int16MaxValue + 0.5);
+                                    if (sampleWert > int16MaxValue)
+                                        sampleWert = int16MaxValue;
+                                    if (sampleWert < int16MinValue)
+                                        sampleWert = int16MinValue;
 
-                                    binaryWriter.Write((Int16)zeigerInDouble);
+                                    binaryWriter.Write((Int16)sampleWert);
                                 }
                             break;
                         case 24:
-                            byte[] sampleData1 = new byte[4];     // Byte Array für Bitwandlung in Double
-                            byte[] sampleData2 = new byte[3];     // Byte Array für Bitcodierung des 24 Bit Signals
+                            byte[] int32Bytes;                   // Byte Array für Bitwandlung des Int32 Wertes
+                            byte[] int24Bytes = new byte[3];     // Byte Array für Bitcodierung des 24 Bit Signals
 
                             for (int n = 0; n < samplesPerChannel; n++)
                                 for (int i = 0; i < channels; i++)
                                 {
-                                    zeigerInDouble = Math.Floor(AudioData[n, i] * int24MaxValue + 0.5);
-                                    if (zeigerInDouble > int24MaxValue)
-                                        zeigerInDouble = int24MaxValue;
-                                    if (zeigerInDouble < int24MinValue)
-                                        zeigerInDouble = int24MinValue;
+                                    sampleWert = Math.Floor(AudioData[n, i] * int24MaxValue + 0.5);
+                                    if (sampleWert > int24MaxValue)
+                                        sampleWert = int24MaxValue;
+                                    if (sampleWert < int24MinValue)
+                                        sampleWert = int24MinValue;
 
                                     // The clamped value fits in 24 bits. On little-endian machines
                                     // the first three bytes are its low bytes in file order and
                                     // keep the two's-complement sign. For example, -1.0 gives
                                     // -8388607, written as 01 00 80.
-                                    sampleData1 = BitConverter.GetBytes((int)zeigerInDouble);
+                                    int32Bytes = BitConverter.GetBytes((int)sampleWert);
 
-                                    sampleData2[0] = sampleData1[0];
-                                    sampleData2[1] = sampleData1[1];
-                                    sampleData2[2] = sampleData1[2];
-                                    binaryWriter.Write(sampleData2);
+                                    int24Bytes[0] = int32Bytes[0];
+                                    int24Bytes[1] = int32Bytes[1];
+                                    int24Bytes[2] = int32Bytes[2];
+                                    binaryWriter.Write(int24Bytes);
                                 }
                             break;
                         case 32:
@@ -446,13 +446,13 @@ namespace CoreAudioApi
                                         // Float samples are stored unscaled. Clamping only keeps
                                         // the cast to float finite. NaN fails both comparisons and
                                         // is written as NaN.
-                                        zeigerInDouble = AudioData[n, i];       // Bei Fließkommawerten nur absolute Werte berücksichtigt
-                                        if (zeigerInDouble > floatMaxValue)
-                                            zeigerInDouble = floatMaxValue;
-                                        if (zeigerInDouble < floatMinValue)
-                                            zeigerInDouble = floatMinValue;
+                                        sampleWert = AudioData[n, i];       // Bei Fließkommawerten nur absolute Werte berücksichtigt
+                                        if (sampleWert > floatMaxValue)
+                                            sampleWert = floatMaxValue;
+                                        if (sampleWert < floatMinValue)
+                                            sampleWert = floatMinValue;
 
-                                        binaryWriter.Write((float)zeigerInDouble);
+                                        binaryWriter.Write((float)sampleWert);
                                     }
                             }
                             else
@@ -462,13 +462,13 @@ namespace CoreAudioApi
                                     {
                                         // Scaling and clamping in double keep the int cast in
                                         // range, so 1.0 gives 2147483647.
-                                        zeigerInDouble = Math.Floor(AudioData[n, i] * int32MaxValue + 0.5);
-                                        if (zeigerInDouble > int32MaxValue)
-                                            zeigerInDouble = int32MaxValue;
-                                        if (zeigerInDouble < int32MinValue)
-                                            zeigerInDouble = int32MinValue;
+                                        sampleWert = Math.Floor(AudioData[n, i] * int32MaxValue + 0.5);
+                                        if (sampleWert > int32MaxValue)
+                                            sampleWert = int32MaxValue;
+                                        if (sampleWert < int32MinValue)
+                                            sampleWert = int32MinValue;
 
-                                        binaryWriter.Write((int)zeigerInDouble);
+                                        binaryWriter.Write((int)sampleWert);
                                     }
                             }
                             break;
@@ -482,9 +482,9 @@ namespace CoreAudioApi
                                 for (int n = 0; n < samplesPerChannel; n++)
                                     for (int i = 0; i < channels; i++)
                                     {
-                                        zeigerInDouble = AudioData[n, i];
+                                        sampleWert = AudioData[n, i];
 
-                                        binaryWriter.Write(zeigerInDouble);
+                                        binaryWriter.Write(sampleWert);
                                     }
                             }
                             break;
