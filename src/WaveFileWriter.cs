@@ -482,9 +482,7 @@ namespace CoreAudioApi
                                 for (int n = 0; n < samplesPerChannel; n++)
                                     for (int i = 0; i < channels; i++)
                                     {
-                                        sampleWert = AudioData[n, i];
-
-                                        binaryWriter.Write(sampleWert);
+                                        binaryWriter.Write(AudioData[n, i]);
                                     }
                             }
                             break;
